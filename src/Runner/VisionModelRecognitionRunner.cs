@@ -492,9 +492,9 @@ namespace VisionRunner.ModelRecognition.Runner
         /// </returns>
         public static T GetParsedValue<T>(Dictionary<string, string> rowDictionary, string columnName, T defaultValue = default) where T : struct
         {
-            // A missing column or a null value gives the default silently. Only text that fails to
-            // parse is logged.
-            if (!rowDictionary.TryGetValue(columnName, out string? dataValue) || dataValue is null)
+            // A missing column, a null or an empty value gives the default silently. Only text that
+            // fails to parse is logged.
+            if (!rowDictionary.TryGetValue(columnName, out string? dataValue) || string.IsNullOrEmpty(dataValue))
             {
                 return defaultValue;
             }
@@ -613,12 +613,11 @@ namespace VisionRunner.ModelRecognition.Runner
             // --- filter by vision data
             foreach (var inputData in orderedRunnableVisionStepData)
             {
-                // This is a break, not a continue. Once a flagged step sees a single remaining
-                // candidate, none of the later steps run, including unflagged ones. Put cheap,
-                // decisive steps at low positions so later flagged steps can be skipped.
+                // A flagged step is skipped once a single candidate is left. Later steps still run,
+                // so a later unflagged step can still reject that candidate.
                 if (inputData.SkipOnUniqueModel && keysToFilter.Count == 1)
                 {
-                    break;
+                    continue;
                 }
 
                 // The step key names the parameter column to filter on. Surrounding whitespace in
@@ -674,7 +673,7 @@ namespace VisionRunner.ModelRecognition.Runner
                     var dataFilteredByVision = dataFilteredByVisionRecognition.Select(s => s.Key.Value.Trim()).ToList();
 
                     // Same narrowing as the model filter. Example: {B, C} and a vision match {C}
-                    // leave {C}, so a following step flagged SkipOnUniqueModel will stop the loop.
+                    // leave {C}, so a following step flagged SkipOnUniqueModel is skipped.
                     keysToFilter = keysToFilter.Intersect(dataFilteredByVision).ToList();
 
                     if (!keysToFilter.Any())
