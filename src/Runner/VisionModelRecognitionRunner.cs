@@ -392,11 +392,11 @@ namespace VisionRunner.ModelRecognition.Runner
 
                     var _skipOnUniqueModel = GetParsedValue(rowDictionary, SkipOnUniqueModelColumnName, defaultValue: false);
 
-                    var _useFiducial = GetParsedValue(rowDictionary, UseFiducialColumnName, defaultValue: false);
+                    var _useFiducial = GetParsedValue(rowDictionary, UseFiducialColumnName, defaultValue: UseFiducialDefaultValue);
 
-                    var _showImage = GetParsedValue(rowDictionary, ShowImageColumnName, defaultValue: false);
+                    var _showImage = GetParsedValue(rowDictionary, ShowImageColumnName, defaultValue: ShowImageDefaultValue);
 
-                    var _nest = GetParsedValue(rowDictionary, NestColumnName, defaultValue: 0);
+                    var _nest = GetParsedValue(rowDictionary, NestColumnName, defaultValue: NestDefaultValue);
 
                     VisionRecognitionInputData visionRecognitionData = new(visionKeyValue, _modelName, _processName, _stepName, _position, _skipOnUniqueModel, _useFiducial, _showImage, _nest)
                     {
