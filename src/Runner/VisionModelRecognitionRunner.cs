@@ -437,8 +437,6 @@ namespace VisionRunner.ModelRecognition.Runner
             if (visionRunner is null)
                 throw new ArgumentNullException(nameof(visionRunner));
 
-            visionStepResult = null;
-
             StepRunningOptions visionStepOptions = new()
             {
                 ModelName = inputData.ModelName,
@@ -450,15 +448,13 @@ namespace VisionRunner.ModelRecognition.Runner
                 Nest = inputData.Nest
             };
 
-            VisionStepResult? _visionStepResult = visionRunner.RunStep(visionStepOptions);
+            visionStepResult = visionRunner.RunStep(visionStepOptions);
             // A null step result counts as a failed step and leaves the out value null.
-            if (_visionStepResult is null)
+            if (visionStepResult is null)
             {
                 Serilog.Log.Error("Result for key {TableKey} is empty.", visionColumnName);
                 return false;
             }
-
-            visionStepResult = _visionStepResult;
 
             return true;
         }
@@ -708,14 +704,12 @@ namespace VisionRunner.ModelRecognition.Runner
             // succeeded.
             var matchedScriptName = keysToFilter.First();
 
-            var _matchedScript = context.GetExistingScripts().GetElement(matchedScriptName);
-            if (_matchedScript is null)
+            matchedScript = context.GetExistingScripts().GetElement(matchedScriptName);
+            if (matchedScript is null)
             {
                 Serilog.Log.Error("Could not find the matched model named '{MatchedScriptName}'.", matchedScriptName);
                 return false;
             }
-
-            matchedScript = _matchedScript;
 
             return true;
         }
