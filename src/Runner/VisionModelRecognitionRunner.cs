@@ -466,7 +466,7 @@ namespace VisionRunner.ModelRecognition.Runner
             dataValue = string.Empty;
             if (!rowDictionary.TryGetValue(columnName, out string? _dataValue))
             {
-                Serilog.Log.Error("Could not find data content for column with name '{ModelName}'.", columnName);
+                Serilog.Log.Error("Could not find data content for column with name '{ColumnName}'.", columnName);
                 return false;
             }
 
@@ -495,13 +495,13 @@ namespace VisionRunner.ModelRecognition.Runner
                 return defaultValue;
             }
 
-            if (!dataValue.TryParse(out T _dataValue))
+            if (!dataValue.TryParse(out T parsedValue))
             {
-                Serilog.Log.Error("Could not parse data content for column with name '{ModelName}'. Content: '{Value}'", columnName, dataValue);
+                Serilog.Log.Error("Could not parse data content for column with name '{ColumnName}'. Content: '{Value}'", columnName, dataValue);
                 return defaultValue;
             }
 
-            return _dataValue;
+            return parsedValue;
         }
 
         /// <summary>
