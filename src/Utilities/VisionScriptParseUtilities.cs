@@ -71,7 +71,7 @@ public static class VisionScriptParseUtilities
                     columnName,
                     detailedResult.ProcessType);
 
-                return detailedResult.Judgement.Result;
+                return judgementData.Result;
         }
     }
 }
